@@ -419,7 +419,7 @@ public class IMContact : Contact, IContact
         throw new System.NotImplementedException();
     }
 
-    internal static object BuildContact(string userUri)
+    internal static IMContact BuildContact(string userUri)
     {
         Trace.WriteLine("Contact.BuildContact(" + userUri + ")");
         return new IMContact(userUri);
