@@ -153,7 +153,7 @@ public class IMContact : Contact, IContact
                         {
                             case "chat":
                             case "":
-                                _PresenceAvailabilityCode = ContactAvailability.Online;
+                                _PresenceAvailabilityCode = ContactAvailability.Free;
                                 _PresenceActivity = "online";
                                 _PresenceActivityId = "Free";
                                 _PresenceAttribution = "Available";

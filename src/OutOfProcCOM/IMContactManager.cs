@@ -161,20 +161,20 @@ namespace OutOfProcCOM
                                 {
                                     Trace.WriteLine($"Get new presence availability code {availability_code}, old one is {currentAvailabilityCode}");
                                     contact.SetPresenceAvailabilityCode(availability_code);
-                                    changedInformationTypes.Add(ContactInformationType.PresenceAvailabilityCode);
+                                    changedInformationTypes.Add(ContactInformationType.AvailabilityNumeric);
                                 }
 
                                 if (presencemsg != currentActivity)
                                 {
                                     Trace.WriteLine("Get new presence activity " + presencemsg + ", old one is " + currentActivity);
                                     contact.SetPresenceActivity(presencemsg);
-                                    changedInformationTypes.Add(ContactInformationType.PresenceActivity);
+                                    changedInformationTypes.Add(ContactInformationType.Activity);
                                 }
                                 if (activityIdValue != currentActivityId)
                                 {
                                     Trace.WriteLine("Get new presence activity ID " + activityIdValue + ", old one is " + currentActivityId);
                                     contact.SetPresenceActivityId(activityIdValue);
-                                    changedInformationTypes.Add(ContactInformationType.PresenceActivityId);
+                                    changedInformationTypes.Add(ContactInformationType.ActivityId);
                                 }
                                 if (displayName != currentDisplayName) {
                                     Trace.WriteLine("Get new presence display name " + displayName + ", old one is " + currentDisplayName);
@@ -185,7 +185,7 @@ namespace OutOfProcCOM
                                 {
                                     Trace.WriteLine("Get new presence personal note " + personalNote + ", old one is " + currentPersonalNote);
                                     contact.SetPresencePersonalNote(personalNote);
-                                    changedInformationTypes.Add(ContactInformationType.PresencePersonalNote);
+                                    changedInformationTypes.Add(ContactInformationType.PersonalNote);
                                 }
                                 if (attributionValue != currentAttributionValue)
                                 {
@@ -369,7 +369,7 @@ namespace OutOfProcCOM
             get
             {
                 Trace.WriteLine("IContactManager.Groups");
-                // A new, empty collection is built on every access.
+                // A new collection is built on every access.
                 return new IMGroupCollection();
             }
         }

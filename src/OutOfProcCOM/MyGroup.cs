@@ -216,10 +216,9 @@ namespace OutOfProcCOM
 
         int _cursor = -1;
         /// <summary>
-        /// The collection is always empty. MoveNext returns false at once and the indexer throws
-        /// for any index.
+        /// Holds the one custom group, "Custom Group 1".
         /// </summary>
-        IMGroup[] _groups = new IMGroup[0];
+        IMGroup[] _groups = new IMGroup[] { new IMGroup() };
     }
     [ComVisible(true)]
     public class IMPreferredCapabilitiesChangeEventData : PreferredCapabilitiesChangedEventData

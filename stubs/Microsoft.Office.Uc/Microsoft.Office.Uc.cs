@@ -46,7 +46,6 @@ namespace Microsoft.Office.Uc
         Away,
         BeRightBack,
         Offline,
-        Online,
     }
 
     public enum ContactInformationType
@@ -62,10 +61,6 @@ namespace Microsoft.Office.Uc
         PersonalNote,
         Photo,
         PresenceAttribution,
-        PresenceAvailabilityCode,
-        PresenceActivity,
-        PresenceActivityId,
-        PresencePersonalNote,
     }
 
     public enum ContactType
@@ -166,7 +161,12 @@ namespace Microsoft.Office.Uc
     public interface Client : ILyncClient, _ILyncClientEvents_Event { }
     public interface LyncClient : ILyncClient, _ILyncClientEvents_Event { }
 
-    public interface ClientStateChangedEventData { }
+    public interface ClientStateChangedEventData
+    {
+        ClientState OldState { get; }
+        ClientState NewState { get; }
+    }
+
     public interface LyncClientNotificationReceivedEventData { }
     public interface CredentialRequestedEventData { }
     public interface SignInDelayedEventData { }
