@@ -68,8 +68,8 @@ namespace OutOfProcCOM
             }
         }
         /// <summary>
-        /// The order is connect, send, then attach the handler. A reply delivered before the
-        /// handler is attached is not seen by this instance.
+        /// The order is connect, attach the handler, then send, so the reply cannot arrive before
+        /// the handler is there to see it.
         /// </summary>
         private async Task InitializeAsync()
         {
@@ -83,9 +83,9 @@ namespace OutOfProcCOM
             };
             // requestId 0 is the value HandleWebSocketMessage matches the reply against.
             var message = new { body = request, requestId = 0 };
+            _MyWebSocketClient.OnMessageReceived += HandleWebSocketMessage;
             await _MyWebSocketClient.SendAsync(JsonSerializer.Serialize(message));
             Trace.WriteLine($"Send request: {message}");
-            _MyWebSocketClient.OnMessageReceived += HandleWebSocketMessage;
         }
 
         /// <summary>

@@ -214,9 +214,9 @@ public class IMContact : Contact, IContact
         var x = new RequestValue<string>(_email);
         var y = new RequestMessage<RequestValue<string>, int>(x, _requestId);
         string msgToJson = JsonSerializer.Serialize(y);
+        _MyWebSocketClient.OnMessageReceived += HandleWebSocketMessage;
         await _MyWebSocketClient.SendAsync(msgToJson);
         Trace.WriteLine("Send request: " + msgToJson);
-        _MyWebSocketClient.OnMessageReceived += HandleWebSocketMessage;
         await Task.Delay(2000);
     }
 

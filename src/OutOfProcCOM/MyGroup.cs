@@ -150,8 +150,8 @@ namespace OutOfProcCOM
         public bool TryGetGroup(string _groupName, out Group _value)
         {
             Trace.WriteLine($"IGroupCollection.TryGetGroup({_groupName})");
-            _value = null;
-            return false;
+            _value = Array.Find(_groups, group => group.Name == _groupName);
+            return _value != null;
         }
 
         public GroupCollection GetGroupsByType(GroupType _groupType)
