@@ -235,7 +235,6 @@ namespace Microsoft.Office.Uc
         string Uri { get; }
         object GetContactInformation(ContactInformationType _contactInformationType);
         ContactInformationDictionary BatchGetContactInformation(ContactInformationType[] _contactInformationTypes);
-        bool CanStart(ModalityTypes _modalityTypes);
         ContactEndpoint CreateContactEndpoint(string _telephoneUri);
         ContactSettingDictionary Settings { get; }
         GroupCollection CustomGroups { get; }
