@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
@@ -77,7 +78,7 @@ public sealed class ImProviderFixture : IDisposable
     /// <summary>
     /// Waits for, and takes, the first line of the stand-in's output that contains the text.
     /// </summary>
-    public string WaitForOutput(string text)
+    public void WaitForOutput(string text)
     {
         var clock = Stopwatch.StartNew();
         while (clock.Elapsed < TimeSpan.FromSeconds(20))
@@ -87,9 +88,8 @@ public sealed class ImProviderFixture : IDisposable
                 int index = _output.FindIndex(line => line.Contains(text));
                 if (index >= 0)
                 {
-                    string line = _output[index];
                     _output.RemoveAt(index);
-                    return line;
+                    return;
                 }
             }
             Thread.Sleep(50);
@@ -105,6 +105,22 @@ public sealed class ImProviderFixture : IDisposable
         var client = (LyncClient)new ExeServer().GetInterface("7.0.0", OIInterface.OI_INTERFACE_CLIENT);
         Assert.True(SpinWait.SpinUntil(() => client.Self != null, TimeSpan.FromSeconds(20)), "no reply to \"myself\"");
         return client;
+    }
+
+    /// <summary>
+    /// Collects the changed types of each OnContactInformationChanged the contact raises.
+    /// </summary>
+    public static BlockingCollection<ContactInformationType[]> RecordChanges(Contact contact)
+    {
+        var changes = new BlockingCollection<ContactInformationType[]>();
+        contact.OnContactInformationChanged += (source, eventData) => changes.Add(eventData.ChangedContactInformation);
+        return changes;
+    }
+
+    public static ContactInformationType[] NextChange(BlockingCollection<ContactInformationType[]> changes)
+    {
+        Assert.True(changes.TryTake(out var changed, TimeSpan.FromSeconds(20)), "no OnContactInformationChanged");
+        return changed;
     }
 
     public void Dispose()

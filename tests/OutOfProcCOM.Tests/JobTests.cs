@@ -1,5 +1,4 @@
 using System.Collections;
-using System.Collections.Concurrent;
 using Microsoft.Office.Uc;
 using MyWebSocket;
 using Xunit;
@@ -28,19 +27,6 @@ public class JobTests
             Result = _lookupResult;
             Operation = _asyncOperation;
         }
-    }
-
-    private static BlockingCollection<ContactInformationType[]> RecordChanges(Contact contact)
-    {
-        var changes = new BlockingCollection<ContactInformationType[]>();
-        contact.OnContactInformationChanged += (source, eventData) => changes.Add(eventData.ChangedContactInformation);
-        return changes;
-    }
-
-    private static ContactInformationType[] NextChange(BlockingCollection<ContactInformationType[]> changes)
-    {
-        Assert.True(changes.TryTake(out var changed, TimeSpan.FromSeconds(20)), "no OnContactInformationChanged");
-        return changed;
     }
 
     [Fact]
@@ -124,10 +110,10 @@ public class JobTests
     public void PresencePushReportsExactlyWhatChanged()
     {
         Contact alice = ImProviderFixture.NewClient().ContactManager.GetContactByUri("alice@garleto.com");
-        var changes = RecordChanges(alice);
+        var changes = ImProviderFixture.RecordChanges(alice);
 
         _imApp.Type("alice@garleto.com dnd Focus time");
-        ContactInformationType[] changed = NextChange(changes);
+        ContactInformationType[] changed = ImProviderFixture.NextChange(changes);
 
         Assert.Equal(new[]
         {
@@ -148,7 +134,7 @@ public class JobTests
         _imApp.Type("alice@garleto.com dnd Focus time");
         _imApp.Type("bob@garleto.com busy In a meeting");
         _imApp.Type("alice@garleto.com dnd Lunch");
-        Assert.Equal(new[] { ContactInformationType.PersonalNote }, NextChange(changes));
+        Assert.Equal(new[] { ContactInformationType.PersonalNote }, ImProviderFixture.NextChange(changes));
         Assert.Equal("Lunch", alice.GetContactInformation(ContactInformationType.PersonalNote));
         Assert.Empty(changes);
     }

@@ -76,14 +76,12 @@ public class PresenceRuleTests
             ("xa", ContactAvailability.Offline, "off-work", "Offline", "Offline"),
         };
         Contact pushed = ImProviderFixture.NewClient().ContactManager.GetContactByUri("dave@garleto.com");
-        int pushes = 0;
-        pushed.OnContactInformationChanged += (source, eventData) => Interlocked.Increment(ref pushes);
+        var changes = ImProviderFixture.RecordChanges(pushed);
 
         foreach (var expected in cases)
         {
-            int before = pushes;
             _imApp.Type($"dave@garleto.com {expected.Show}");
-            Assert.True(SpinWait.SpinUntil(() => pushes > before, TimeSpan.FromSeconds(20)), expected.Show);
+            ImProviderFixture.NextChange(changes);
             var replied = new IMContact("dave@garleto.com");
 
             foreach (Contact contact in new[] { pushed, replied })
