@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Net.WebSockets;
 using System.Text;
 using System.Threading;
@@ -98,12 +99,14 @@ namespace MyWebSocket
         /// </summary>
         private async void StartReceivingMessages()
         {
+            // Holds the parts of a text message until its last part has arrived.
+            var message = new MemoryStream();
             while (clientWebSocket.State == WebSocketState.Open)
             {
                 try
                 {
-                    // Each receive reads at most 1024 bytes and EndOfMessage is not checked, so a
-                    // longer text message reaches handlers as several separate strings.
+                    // Each receive reads at most 1024 bytes; a longer text message is put together
+                    // from its parts and decoded once, when EndOfMessage is set.
                     var buffer = new byte[1024];
                     var segment = new ArraySegment<byte>(buffer);
                     WebSocketReceiveResult result = await clientWebSocket.ReceiveAsync(segment, CancellationToken.None);
@@ -112,7 +115,13 @@ namespace MyWebSocket
                     switch (result.MessageType)
                     {
                         case WebSocketMessageType.Text:
-                            string receivedMessage = Encoding.UTF8.GetString(buffer, 0, result.Count);
+                            message.Write(buffer, 0, result.Count);
+                            if (!result.EndOfMessage)
+                            {
+                                break;
+                            }
+                            string receivedMessage = Encoding.UTF8.GetString(message.ToArray());
+                            message.SetLength(0);
                             Trace.WriteLine("Websocket client got message " + receivedMessage);
                             OnMessageReceived?.Invoke(receivedMessage);
                             break;

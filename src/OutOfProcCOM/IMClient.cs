@@ -37,7 +37,8 @@ namespace OutOfProcCOM
         }
         /// <summary>
         /// Only a top-level reply whose requestId is 0 sets _self; every other message is traced
-        /// and ignored. Only JsonException is caught here.
+        /// and ignored. A message it cannot read is traced too, so nothing escapes into the receive
+        /// loop.
         /// </summary>
         private void HandleWebSocketMessage(string message)
         {
@@ -62,7 +63,7 @@ namespace OutOfProcCOM
                     _MyWebSocketClient.OnMessageReceived -= HandleWebSocketMessage;
                 }
             }
-            catch (JsonException ex)
+            catch (Exception ex)
             {
                 Trace.WriteLine("Error deserializing JSON: " + ex.Message);
             }

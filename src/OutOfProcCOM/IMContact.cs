@@ -119,6 +119,7 @@ public class IMContact : Contact, IContact
                 int num = requestId.GetInt32();
                 if (num == _requestId)
                 {
+                    _MyWebSocketClient.OnMessageReceived -= HandleWebSocketMessage;
                     var error = doc.RootElement;
                     if (error.GetProperty("error").GetInt16() == 404)
                     {
@@ -189,12 +190,11 @@ public class IMContact : Contact, IContact
                                 _PresenceAttribution = "Offline";
                                 break;
                         }
-                        _MyWebSocketClient.OnMessageReceived -= HandleWebSocketMessage;
                     }
                 }
             }
         }
-        catch (JsonException ex)
+        catch (Exception ex)
         {
             Trace.WriteLine("Error deserializing JSON: " + ex.Message);
         }

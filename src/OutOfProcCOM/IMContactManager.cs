@@ -4,6 +4,7 @@ using System.Runtime.CompilerServices;
 using Microsoft.Office.Uc;
 using System.Security.Cryptography;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using MyWebSocket;
 using System.Threading.Tasks;
 using System.Text.Json;
@@ -29,7 +30,7 @@ namespace OutOfProcCOM
         // for their use. If it is removed, you'll get file load errors while trying to run an OOP COM client.
 
 		// The key of this dictionary is the SIP uri of the contact, which should look like sip:user@domain. The value should be the contact object. 
-		private Dictionary<string, IMContact> _contacts = new Dictionary<string, IMContact>();
+		private ConcurrentDictionary<string, IMContact> _contacts = new ConcurrentDictionary<string, IMContact>();
         MyWebSocketClient _WebsocketClient = MyWebSocketClient.Instance;
         private Timer _connectionCheckTimer;
 
@@ -239,7 +240,7 @@ namespace OutOfProcCOM
 				{
 					Trace.WriteLine("IMContactManager: there is no existing contact, creating one...");
                     contact = new IMContact(uri);
-					_contacts.Add(uri, contact);
+					_contacts.TryAdd(uri, contact);
 				}
 
             }

@@ -33,8 +33,9 @@ namespace OutOfProcCOM
         public IEnumerator GetEnumerator()
         {
             Trace.WriteLine("IGroup.GetEnumerator()");
-            // Returns this instance with its cursor where it was left. Starting a second
-            // enumeration without Reset continues from the old cursor.
+            // Returns this instance with its cursor back before the first member, so each
+            // enumeration starts from the beginning.
+            _cursor = -1;
             return this;
         }
 
@@ -141,6 +142,7 @@ namespace OutOfProcCOM
         public IEnumerator GetEnumerator()
         {
             Trace.WriteLine("IGroupCollection.GetEnumerator()");
+            _cursor = -1;
             return this;
         }
         #endregion // #region IEnumerable

@@ -137,6 +137,12 @@ public class JobTests
         Assert.Equal(new[] { ContactInformationType.PersonalNote }, ImProviderFixture.NextChange(changes));
         Assert.Equal("Lunch", alice.GetContactInformation(ContactInformationType.PersonalNote));
         Assert.Empty(changes);
+
+        // A push longer than one 1024-byte read still arrives whole.
+        string longNote = string.Join(" ", Enumerable.Repeat("Working from the lake house this week.", 40));
+        _imApp.Type("alice@garleto.com dnd " + longNote);
+        Assert.Equal(new[] { ContactInformationType.PersonalNote }, ImProviderFixture.NextChange(changes));
+        Assert.Equal(longNote, alice.GetContactInformation(ContactInformationType.PersonalNote));
     }
 
     [Fact]
@@ -175,6 +181,10 @@ public class JobTests
         Assert.False(groups.TryGetGroup("Custom Group 2", out _));
         var members = ((IEnumerable)group).Cast<Contact>().Select(contact => contact.Uri);
         Assert.Equal(new[] { "sip:alice@company.example", "sip:bob.smith@mail.example", "sip:hello@email.bing.com" }, members);
+        // Each enumeration starts again from the first group or member.
+        Assert.Equal(3, members.Count());
+        Assert.Single(((IEnumerable)groups).Cast<Group>());
+        Assert.Single(((IEnumerable)groups).Cast<Group>());
         Assert.IsType<IMClientGroupCollection>(client.Self.Contact.CustomGroups);
     }
 
