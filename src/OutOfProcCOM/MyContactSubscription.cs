@@ -1,5 +1,3 @@
-using COMRegistration;
-
 using OutOfProcCOM;
 
 using System;
@@ -60,20 +58,5 @@ namespace OutOfProcCOM
         public Microsoft.Office.Uc.ContactInformationType[] LastSubscribedContactInformation => throw new NotImplementedException();
 
         public Microsoft.Office.Uc.Contact[] Contacts => throw new NotImplementedException();
-    }
-
-    internal static class Program
-    {
-        /// <summary>
-        /// COM starts this process when a client asks for the server's class; it serves ExeServer
-        /// objects until it is ended.
-        /// </summary>
-        static void Main(string[] args)
-        {
-            Trace.Listeners.Add(new ConsoleTraceListener());
-            using var server = new LocalServer();
-            server.RegisterClass<ExeServer>(new Guid(Contract.Constants.CLSID));
-            server.Run();
-        }
     }
 }
