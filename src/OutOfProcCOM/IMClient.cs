@@ -50,7 +50,7 @@ namespace OutOfProcCOM
                 // Check if the 'requestId' property exists
                 if (
                         doc.RootElement.TryGetProperty("requestId", out var requestIdProperty) 
-                        && (requestIdProperty = doc.RootElement).GetProperty("requestId").GetInt32() == 0
+                        && requestIdProperty.GetInt32() == 0
                 )
                 {
                     // A reply carrying email E becomes the contact "sip:E", and Uri strips the
@@ -110,7 +110,7 @@ namespace OutOfProcCOM
             {
                 _self = new IMSelf(IMContact.BuildContact(_userUri));
             }
-            OnStateChanged?.Invoke(this, eventData as ClientStateChangedEventData);
+            OnStateChanged?.Invoke(this, eventData);
 
             // Synchronous return
             var asynchronousOperation = new MyAsyncOperation();
