@@ -9,19 +9,19 @@ namespace OutOfProcCOM;
 
 class RequestValue<T>
 {
-    public RequestValue(T v)
+    public RequestValue(T value)
     {
-        value = v;
+        this.value = value;
     }
     public T value { get; set; }
 }
 
 class RequestMessage<T, S>
 {
-    public RequestMessage(T v, S z)
+    public RequestMessage(T request, S requestId)
     {
-        request = v;
-        requestId = z;
+        this.request = request;
+        this.requestId = requestId;
     }
     public T request { get; set; }
     public S requestId { get; set; }
@@ -111,27 +111,23 @@ public class IMContact : Contact, IContact
             using JsonDocument doc = JsonDocument.Parse(message);
 
             // Find the key values
-            if (doc.RootElement.TryGetProperty("requestId", out var responseIdProperty))
+            if (doc.RootElement.TryGetProperty("requestId", out var requestIdProperty))
             {
-                var responseId = doc.RootElement;
-                var requestId = responseId.GetProperty("requestId");
-
-                int num = requestId.GetInt32();
-                if (num == _requestId)
+                int requestId = requestIdProperty.GetInt32();
+                if (requestId == _requestId)
                 {
                     _MyWebSocketClient.OnMessageReceived -= HandleWebSocketMessage;
-                    var error = doc.RootElement;
-                    if (error.GetProperty("error").GetInt16() == 404)
+                    if (doc.RootElement.GetProperty("error").GetInt16() == 404)
                     {
                         Trace.WriteLine("Can't find presence data for: " + _email);
                     }
                     else
                     {
-                        Trace.WriteLine($"IMContact Received response for request: {num}");
+                        Trace.WriteLine($"IMContact Received response for request: {requestId}");
                         var data = doc.RootElement.GetProperty("name");
                         _DisplayName = data.GetString();
                         data = doc.RootElement.GetProperty("show");
-                        string? status = data.GetString();    // "chat", "away", "busy", "dnd" or empty
+                        string? availability = data.GetString();    // "chat", "away", "busy", "dnd" or empty
                         data = doc.RootElement.GetProperty("status");
                         _PresencePersonalNote = data.GetString();
 
@@ -150,7 +146,7 @@ public class IMContact : Contact, IContact
                             Trace.WriteLine("Failed to convert img to istream", ex.Message);
                         }
 
-                        switch (status)
+                        switch (availability)
                         {
                             case "chat":
                             case "":
@@ -211,9 +207,9 @@ public class IMContact : Contact, IContact
         await _MyWebSocketClient.ConnectAsync(new Uri(Contract.WebSocketUri.Value));
 
         // Call API
-        var x = new RequestValue<string>(_email);
-        var y = new RequestMessage<RequestValue<string>, int>(x, _requestId);
-        string msgToJson = JsonSerializer.Serialize(y);
+        var requestValue = new RequestValue<string>(_email);
+        var requestMessage = new RequestMessage<RequestValue<string>, int>(requestValue, _requestId);
+        string msgToJson = JsonSerializer.Serialize(requestMessage);
         _MyWebSocketClient.OnMessageReceived += HandleWebSocketMessage;
         await _MyWebSocketClient.SendAsync(msgToJson);
         Trace.WriteLine("Send request: " + msgToJson);
@@ -346,13 +342,13 @@ public class IMContact : Contact, IContact
         ContactInformationType[] _contactInformationTypes)
     {
         Trace.WriteLine($"Contact.BatchGetContactInformation({_contactInformationTypes})");
-        IMClientContactInformationDictionary d = new();
-        foreach (var y in _contactInformationTypes)
+        IMClientContactInformationDictionary information = new();
+        foreach (var type in _contactInformationTypes)
         {
-            d.Add(y, GetContactInformation(y));
+            information.Add(type, GetContactInformation(type));
         }
 
-        return d;
+        return information;
     }
 
 
