@@ -54,13 +54,13 @@ namespace OutOfProcCOM
         {
             // Connect to the WebSocket server
             await _WebsocketClient.ConnectAsync(new Uri(Contract.WebSocketUri.Value));
-            // Both the first check and each repeat come after 600000 ms, which is 10 minutes. The
+            // Both the first check and each repeat come after CheckWebSocketConnectionInterval. The
             // timer callback is async void, so an exception thrown by CheckConnection is not
             // observed here.
             _connectionCheckTimer = new System.Threading.Timer(async (state) =>
             {
                 await _WebsocketClient.CheckConnection();
-            }, null, 600000, 600000);
+            }, null, Contract.Constants.CheckWebSocketConnectionInterval, Contract.Constants.CheckWebSocketConnectionInterval);
             Trace.WriteLine("IMContactManager connected to websocket server");
             // Only "presence_update" notifications are acted on. Other types, and messages without
             // "notification_type", are parsed and then ignored.
@@ -75,7 +75,7 @@ namespace OutOfProcCOM
                     using var push_notification = JsonDocument.Parse(message);
                     if (push_notification.RootElement.TryGetProperty("notification_type", out var notification_type_property))
                     {
-                        var notification_type = push_notification.RootElement.GetProperty("notification_type").GetString();
+                        var notification_type = notification_type_property.GetString();
                         if (notification_type == "presence_update")
                         {
                             var username = push_notification.RootElement.GetProperty("username").GetString();
@@ -96,7 +96,7 @@ namespace OutOfProcCOM
                                 // overwrites them for every known "show" value, and the default
                                 // branch sets them to the same values.
                                 var availability_code = ContactAvailability.Offline;
-                                var presencemsg = "off-work";
+                                var activityValue = "off-work";
                                 var activityIdValue = "Offline";
                                 var attributionValue = "Offline";
                                 switch (availability)
@@ -107,37 +107,37 @@ namespace OutOfProcCOM
                                     // falls to the offline default.
                                     case "":
                                         availability_code = ContactAvailability.Free;
-                                        presencemsg = "online";
+                                        activityValue = "online";
                                         activityIdValue = "Free";
                                         attributionValue = "Available";
                                         break;
                                     case "busy":
                                         availability_code = ContactAvailability.Busy;
-                                        presencemsg = "busy";
+                                        activityValue = "busy";
                                         activityIdValue = "Busy";
                                         attributionValue = "Busy";
                                         break;
                                     case "dnd":
                                         availability_code = ContactAvailability.DoNotDisturb;
-                                        presencemsg = "do-not-disturb";
+                                        activityValue = "do-not-disturb";
                                         activityIdValue = "DoNotDisturb";
                                         attributionValue = "Do not disturb";
                                         break;
                                     case "away":
                                         availability_code = ContactAvailability.Away;
-                                        presencemsg = "away";
+                                        activityValue = "away";
                                         activityIdValue = "Away";
                                         attributionValue = "Away";
                                         break;
                                     case "brb":
                                         availability_code = ContactAvailability.BeRightBack;
-                                        presencemsg = "be-right-back";
+                                        activityValue = "be-right-back";
                                         activityIdValue = "BeRightBack";
                                         attributionValue = "Be right back";
                                         break;
                                     default:
                                         availability_code = ContactAvailability.Offline;
-                                        presencemsg = "off-work";
+                                        activityValue = "off-work";
                                         activityIdValue = "Offline";
                                         attributionValue = "Offline";
                                         break;
@@ -165,10 +165,10 @@ namespace OutOfProcCOM
                                     changedInformationTypes.Add(ContactInformationType.AvailabilityNumeric);
                                 }
 
-                                if (presencemsg != currentActivity)
+                                if (activityValue != currentActivity)
                                 {
-                                    Trace.WriteLine("Get new presence activity " + presencemsg + ", old one is " + currentActivity);
-                                    contact.SetPresenceActivity(presencemsg);
+                                    Trace.WriteLine("Get new presence activity " + activityValue + ", old one is " + currentActivity);
+                                    contact.SetPresenceActivity(activityValue);
                                     changedInformationTypes.Add(ContactInformationType.Activity);
                                 }
                                 if (activityIdValue != currentActivityId)
