@@ -172,7 +172,7 @@ namespace MyWebSocket
             }
             else
             {
-                Trace.WriteLine($"Web socket connection is open, no need to reconnect. Will check again in {10} minutes later");
+                Trace.WriteLine("Web socket connection is open, no need to reconnect. Will check again in 10 minutes later");
             }
         }
     }
