@@ -476,14 +476,14 @@ public class IMContact : Contact, IContact
     // endregion
 
     public void RaiseContactInfoChange(
-        ContactInformationType[] ContactInformationChangedEventData)
+        ContactInformationType[] changedContactInformation)
     {
         if (OnContactInformationChanged != null)
         {
             Trace.WriteLine("IMContact: Contact information changed event trigger");
             OnContactInformationChanged(
                 this,
-                new MyContactInformationChangedEventData(ContactInformationChangedEventData));
+                new MyContactInformationChangedEventData(changedContactInformation));
         }
     }
 
@@ -492,16 +492,16 @@ public class IMContact : Contact, IContact
         ContactInformationChangedEventData, IContactInformationChangedEventData
     {
         public MyContactInformationChangedEventData(
-            ContactInformationType[] ContactInformationChangedEventData)
+            ContactInformationType[] changedContactInformation)
         {
-            _ContactInformationChangedEventData = ContactInformationChangedEventData;
+            _changedContactInformation = changedContactInformation;
         }
 
         public ContactInformationType[] ChangedContactInformation =>
-            _ContactInformationChangedEventData;
+            _changedContactInformation;
 
 
-        private ContactInformationType[] _ContactInformationChangedEventData;
+        private ContactInformationType[] _changedContactInformation;
     }
 
     public override string ToString()
