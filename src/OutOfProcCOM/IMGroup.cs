@@ -231,11 +231,7 @@ namespace OutOfProcCOM
             _preferredCapabilities = capabilityTypes;
         }
 
-        /// <summary>
-        /// The "new" modifier hides the base member. Code that reads through the base type does not
-        /// see this value.
-        /// </summary>
-        public new LyncClientCapabilityTypes PreferredCapabilities
+        public LyncClientCapabilityTypes PreferredCapabilities
         {
             get { return _preferredCapabilities; }
         }
